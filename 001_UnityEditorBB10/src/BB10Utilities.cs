@@ -75,7 +75,7 @@ namespace UnityEditor.BB10
                     details.authorName = tokens[0].Trim();
                     details.packageType = tokens[1].Trim();
                     details.authorId = tokens[2].Trim();
-                    details.packageExpiration = tokens[3].Split('T')[0];
+                    details.packageExpiration = tokens[3].Split('T')[0].Trim();
                     details.devicePINs = tokens[4].Split(',');
 
                     for (int i = 0; i < details.devicePINs.Length; ++i)
@@ -385,7 +385,7 @@ namespace UnityEditor.BB10
             }
 
             string extBar = Path.Combine(Path.GetTempPath(), "extBar");
-            if (File.Exists(extBar))
+            if (Directory.Exists(extBar))
             {
                 FileUtil.DeleteFileOrDirectory(extBar);
             }

@@ -48,7 +48,7 @@ namespace UnityEditor.BB10
         {
             BB10Utilities.LaunchBarPackage(
                     FileUtil.UnityGetFileName(args.installPath),
-                    args.installPath);
+                    FileUtil.UnityGetDirectoryName(args.installPath));
         }
         public void PostProcess(UnityEditor.Modules.BuildPostProcessArgs args)
         {

@@ -34,6 +34,7 @@ public class RInput : MonoBehaviour
     }
 
     private bool canRebind = true;
+    private Coroutine listener;
     /// <summary>
     /// Triggers when mapping has been changed
     /// </summary>
@@ -125,14 +126,16 @@ public class RInput : MonoBehaviour
         if (!canRebind)
             return;
         canRebind = false;
-        StopCoroutine("ListenForKey");
+        if (listener != null)
+            StopCoroutine(listener);
 
-        StartCoroutine(ListeningForKey(Mapping, index, isAxis, Positive));
+        listener = StartCoroutine(ListeningForKey(Mapping, index, isAxis, Positive));
     }
 
     public void StopListening()
     {
-        StopCoroutine("ListeningForKey");
+        if (listener != null)
+            StopCoroutine(listener);
         StartCoroutine(KeybindingCooldown());
         if (Popup != null)
             Popup.gameObject.SetActive(false);
