@@ -64,15 +64,16 @@ internal class LibraryCollection : IEnumerable<Library>
     }
 
     /// <summary>
-    /// Registers the plugins copied for this platform, and forgets those removed from it.
-    /// CPU-specific plugins are referenced from the project's Plugins\$(Platform) folder.
+    /// Registers the plugins copied for this platform, and forgets those removed from it. Of plugins
+    /// of one name, the last copied is the one staged; CPU-specific plugins are referenced from the
+    /// project's Plugins\$(Platform) folder.
     /// </summary>
     public void RegisterPlugins(IEnumerable<PluginData> plugins, ICollection<string> removedPlugins)
     {
         this.libraries.RemoveAll(l => removedPlugins.Contains(l.Name));
         foreach (var group in plugins.GroupBy(p => p.Name, StringComparer.InvariantCultureIgnoreCase))
         {
-            var plugin = group.First();
+            var plugin = group.Last();
             bool anyCpu = group.All(p => string.IsNullOrEmpty(p.Cpu) || string.Equals(p.Cpu, "AnyCPU", StringComparison.InvariantCultureIgnoreCase));
             string fileName = plugin.Name + (plugin.WinMd ? ".winmd" : ".dll");
             this.Replace(new Library
