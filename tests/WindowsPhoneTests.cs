@@ -158,12 +158,15 @@ public class WindowsPhoneTests : IDisposable
     [InlineData("none", "no Windows Phone 8 device is connected")]
     [InlineData("locked", "device is pin locked")]
     [InlineData("missing file", "Failed to build Visual Studio project")]
+    [InlineData("other xap name", "Deployment failed. Output:")]
     public void RunReportsWhyItFailed(string problem, string message)
     {
         string folder = Build();
         Environment.SetEnvironmentVariable("WP8_DEVICE", problem == "none" ? Path.Combine(phone, "absent") : phone);
         if (problem == "locked") File.WriteAllText(Path.Combine(phone, "locked"), string.Empty);
         if (problem == "missing file") File.Delete(Path.Combine(folder, "Native.dll"));
+        string csproj = Path.Combine(folder, "MyGame.csproj");
+        if (problem == "other xap name") File.WriteAllText(csproj, File.ReadAllText(csproj).Replace("MyGame_$(Configuration)", "Other_$(Configuration)"));
         Assert.Contains(message, Assert.Throws<Exception>(() => Run()).Message);
     }
 
