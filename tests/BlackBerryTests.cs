@@ -38,7 +38,12 @@ public class BlackBerryTests : IDisposable
         Logs.Clear();
     }
 
-    public void Dispose() => CloseWindows();
+    public void Dispose()
+    {
+        CloseWindows();
+        Environment.CurrentDirectory = Path.GetTempPath();
+        foreach (var folder in new[] { home, project, output }) Directory.Delete(folder, true);
+    }
 
     void Settings(params string[] clicks) => Repaint(module.CreateSettingsEditorExtension().PublishSectionGUI, clicks);
     void BuildWindow(params string[] clicks) => Repaint(module.CreateBuildWindowExtension().ShowPlatformBuildOptions, clicks);

@@ -48,7 +48,12 @@ public class WindowsPhoneTests : IDisposable
         Console.SetOut(console);
     }
 
-    public void Dispose() => Console.SetOut(realConsole);
+    public void Dispose()
+    {
+        Console.SetOut(realConsole);
+        Environment.CurrentDirectory = Path.GetTempPath();
+        foreach (var folder in new[] { project, output, phone }) Directory.Delete(folder, true);
+    }
 
     void Plugin(string path, bool managed)
     {
