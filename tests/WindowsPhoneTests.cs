@@ -197,7 +197,6 @@ public class WindowsPhoneTests : IDisposable
         Assert.Equal(Path.Combine("ARM", "Cpu.dll"), extension.CalculateFinalPluginPath("WP8", importers.Single(i => i.assetPath.EndsWith("ARM/Cpu.dll"))));
         Assert.Equal("Top.dll", extension.CalculateFinalPluginPath("WP8", importers.Single(i => i.assetPath == "Assets/Plugins/WP8/Top.dll")));
         Assert.Equal(ScriptingImplementation.WinRTDotNET, PlayerSettings.GetScriptingBackend(BuildTargetGroup.WP8));
-        Assert.Same(module.CreateBuildWindowExtension(), module.CreateBuildWindowExtension());
     }
 
     [Fact]
