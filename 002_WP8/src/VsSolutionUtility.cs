@@ -14,7 +14,6 @@ internal static class VsSolutionUtility
         string projectDirectory = Path.Combine(installPath, vsName);
         Directory.CreateDirectory(projectDirectory);
 
-        string[] platformFolders = { "ARM", "X86" };
         foreach (string file in Directory.GetFiles(stagingArea, "*", SearchOption.AllDirectories))
         {
             string relative = file.Substring(stagingArea.Length).TrimStart('/', '\\');
@@ -23,11 +22,11 @@ internal static class VsSolutionUtility
                 continue;
             }
 
-            foreach (string folder in platformFolders)
+            foreach (string arch in PostProcessWP8Player.SupportedArchs)
             {
-                if (relative.StartsWith(folder + Path.DirectorySeparatorChar, StringComparison.InvariantCultureIgnoreCase))
+                if (relative.StartsWith(arch + Path.DirectorySeparatorChar, StringComparison.InvariantCultureIgnoreCase))
                 {
-                    relative = Path.Combine("Plugins", Path.Combine(PlatformOf(folder), relative.Substring(folder.Length + 1)));
+                    relative = Path.Combine("Plugins", Path.Combine(arch, relative.Substring(arch.Length + 1)));
                 }
             }
 
@@ -37,12 +36,11 @@ internal static class VsSolutionUtility
         string nativePlugins = Path.Combine(stagingArea, "nativePlugins.txt");
         if (File.Exists(nativePlugins))
         {
-            foreach (string folder in platformFolders)
+            foreach (string arch in PostProcessWP8Player.SupportedArchs)
             {
-                string platform = PlatformOf(folder);
-                string destination = Path.Combine(projectDirectory, Path.Combine("Plugins", Path.Combine(platform, "nativePlugins.txt")));
+                string destination = Path.Combine(projectDirectory, Path.Combine("Plugins", Path.Combine(arch, "nativePlugins.txt")));
                 Directory.CreateDirectory(Path.GetDirectoryName(destination));
-                File.WriteAllText(destination, File.ReadAllText(nativePlugins).Replace("$(Platform)", platform));
+                File.WriteAllText(destination, File.ReadAllText(nativePlugins).Replace("$(Platform)", arch));
             }
         }
 
@@ -72,12 +70,6 @@ internal static class VsSolutionUtility
         }
 
         new VsSolution(productGUID, vsName, sourceBuild, libraries).Save(installPath);
-    }
-
-    // The solution's platform for a staging area CPU folder
-    private static string PlatformOf(string folder)
-    {
-        return folder == "X86" ? "x86" : folder;
     }
 
     private static void CopyFile(string source, string destination)
