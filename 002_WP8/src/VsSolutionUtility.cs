@@ -36,11 +36,12 @@ internal static class VsSolutionUtility
         string nativePlugins = Path.Combine(stagingArea, "nativePlugins.txt");
         if (File.Exists(nativePlugins))
         {
+            string text = File.ReadAllText(nativePlugins);
             foreach (string arch in PostProcessWP8Player.SupportedArchs)
             {
                 string destination = Path.Combine(projectDirectory, Path.Combine("Plugins", Path.Combine(arch, "nativePlugins.txt")));
                 Directory.CreateDirectory(Path.GetDirectoryName(destination));
-                File.WriteAllText(destination, File.ReadAllText(nativePlugins).Replace("$(Platform)", arch));
+                File.WriteAllText(destination, text.Replace("$(Platform)", arch));
             }
         }
 

@@ -81,7 +81,11 @@ namespace UnityEngine
         internal static object Call(Component target, string method, object arg = null)
         {
             var m = Find(target.GetType(), method, arg);
-            if (m == null) return null;
+            return m == null ? null : Invoke(target, m, arg);
+        }
+
+        static object Invoke(Component target, MethodInfo m, object arg)
+        {
             try { return m.Invoke(target, m.GetParameters().Length == 0 ? null : new[] { arg }); }
             catch (TargetInvocationException e)
             {
@@ -107,11 +111,12 @@ namespace UnityEngine
             bool received = false;
             foreach (var g in targets.ToList())
                 foreach (var b in g.components.OfType<MonoBehaviour>().Where(b => !b.destroyed).ToList())
-                    if (Find(b.GetType(), method, arg) != null)
-                    {
-                        received = true;
-                        Call(b, method, arg);
-                    }
+                {
+                    var m = Find(b.GetType(), method, arg);
+                    if (m == null) continue;
+                    received = true;
+                    Invoke(b, m, arg);
+                }
             if (!received && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + method + " has no receiver!");
         }
@@ -153,7 +158,7 @@ namespace UnityEngine
                     else
                     {
                         if (b.isEnabled && b.awoken) Call(b, "OnDisable");
-                        coroutines.Where(co => co.owner == (object)b).ToList().ForEach(co => co.done = true);
+                        StopCoroutines(b);
                     }
                 }
         }
@@ -184,18 +189,19 @@ namespace UnityEngine
                 if (active && b.isEnabled) Call(b, "OnDisable");
                 Call(b, "OnDestroy");
             }
-            coroutines.Where(co => co.owner == (object)c).ToList().ForEach(co => co.done = true);
+            StopCoroutines(c);
             c.destroyed = true;
         }
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
         {
-            var co = new Coroutine { owner = owner, methodName = methodName };
-            co.routine.Push(routine);
+            var co = new Coroutine { owner = owner, methodName = methodName, routine = routine };
             coroutines.Add(co);
             Advance(co);
             return co;
         }
+
+        internal static void StopCoroutines(Component owner) => coroutines.ForEach(co => co.done |= co.owner == (object)owner);
 
         static void ResumeCoroutines(bool endOfFrame)
         {
@@ -208,25 +214,11 @@ namespace UnityEngine
         {
             co.endOfFrame = false;
             co.resumeAt = float.NegativeInfinity;
-            while (!co.done)
-            {
-                bool more;
-                try { more = co.routine.Peek().MoveNext(); }
-                catch (Exception e) { Debug.LogException(e); co.done = true; return; }
-                if (!more)
-                {
-                    co.routine.Pop();
-                    if (co.routine.Count == 0) co.done = true;
-                    continue;
-                }
-                switch (co.routine.Peek().Current)
-                {
-                    case IEnumerator nested: co.routine.Push(nested); continue;
-                    case WaitForSeconds w: co.resumeAt = Time.time + w.seconds; break;
-                    case WaitForEndOfFrame _: co.endOfFrame = true; break;
-                }
-                return;
-            }
+            try { co.done = !co.routine.MoveNext(); }
+            catch (Exception e) { Debug.LogException(e); co.done = true; }
+            if (co.done) return;
+            if (co.routine.Current is WaitForSeconds w) co.resumeAt = Time.time + w.seconds;
+            co.endOfFrame = co.routine.Current is WaitForEndOfFrame;
         }
 
         internal static Object Instantiate(Object original, Vector3 position, Quaternion rotation)

@@ -217,7 +217,7 @@ namespace UnityEngine
 
     public sealed class Coroutine
     {
-        internal readonly Stack<IEnumerator> routine = new Stack<IEnumerator>();
+        internal IEnumerator routine;
         internal MonoBehaviour owner;
         internal string methodName;
         internal float resumeAt;
@@ -249,8 +249,7 @@ namespace UnityEngine
 
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
 
-        public void StopAllCoroutines() =>
-            EngineLoop.coroutines.Where(c => c.owner == (object)this).ToList().ForEach(c => c.done = true);
+        public void StopAllCoroutines() => EngineLoop.StopCoroutines(this);
 
         public void Invoke(string methodName, float time) => EngineLoop.invokes.Add((this, methodName, Time.time + time));
     }
