@@ -6,11 +6,14 @@ using UnityEngine;
 public abstract class GameScene : IDisposable
 {
     protected const int Walls = 9, Useable = 11;
+    // Player prefs are kept under HOME: each scene starts from none
+    readonly string home = Support.Scratch();
 
     protected GameScene()
     {
         EngineLoop.UnloadScene();
         Time.timeScale = 1;
+        Environment.SetEnvironmentVariable("HOME", home);
         PlayerPrefs.DeleteAll();
         Support.Logs.Clear();
     }
@@ -19,6 +22,7 @@ public abstract class GameScene : IDisposable
     {
         foreach (KeyCode key in Enum.GetValues(typeof(KeyCode))) Input.SetKey(key, false);
         foreach (var g in UnityEngine.Object.FindObjectsOfType<Transform>()) if (g.parent == null) UnityEngine.Object.DestroyImmediate(g.gameObject);
+        System.IO.Directory.Delete(home, true);
     }
 
     protected static GameObject Make(string name, float x = 0, float y = 0, int layer = 0, string tag = "Untagged")

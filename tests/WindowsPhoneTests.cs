@@ -34,8 +34,8 @@ public class WindowsPhoneTests : IDisposable
     {
         module = ModuleManager.LoadModule(typeof(TargetExtension).Assembly);
         Plugin("Library/ScriptAssemblies/Assembly-CSharp.dll", true);
-        Plugin("Assets/Plugins/Top.dll", true);
-        Plugin("Assets/Plugins/WP8/Top.dll", true);
+        Plugin("Assets/Plugins/Zed.dll", true);
+        Plugin("Assets/Plugins/WP8/Zed.dll", true);
         Plugin("Assets/Plugins/WP8/Native.dll", false);
         Plugin("Assets/Plugins/WP8/Comp.winmd", false);
         Plugin("Assets/Plugins/WP8/ARM/Cpu.dll", true);
@@ -44,7 +44,7 @@ public class WindowsPhoneTests : IDisposable
         Environment.CurrentDirectory = project;
         Settings("Assets/Plugins/WP8/ARM/Cpu.dll", "CPU", "ARM");
         Settings("Assets/Plugins/WP8/X86/Cpu.dll", "CPU", "X86");
-        Settings("Assets/Plugins/WP8/Top.dll", "Don't process", "False");
+        Settings("Assets/Plugins/WP8/Zed.dll", "Don't process", "False");
         Console.SetOut(console);
     }
 
@@ -104,11 +104,11 @@ public class WindowsPhoneTests : IDisposable
         Assert.Contains(@"Plugins\$(Platform)\Cpu.dll", named);
         foreach (var path in named.SelectMany(p => new[] { p.Replace("$(Platform)", "ARM"), p.Replace("$(Platform)", "x86") }))
             Assert.True(File.Exists(Path.Combine(folder, path.Replace('\\', '/'))), path);
-        Assert.Equal(new[] { "Assembly-CSharp.dll", "Top.dll" }, File.ReadAllLines(Path.Combine(folder, "Data/managedAssemblies.txt")));
+        Assert.Equal(new[] { "Assembly-CSharp.dll", "Zed.dll" }, File.ReadAllLines(Path.Combine(folder, "Data/managedAssemblies.txt")));
         Assert.Equal(new[] { "Comp.dll", "Native.dll" }, File.ReadAllLines(Path.Combine(folder, "Plugins/ARM/nativePlugins.txt")));
         Assert.False(File.Exists(Path.Combine(folder, "Droid.dll")));
         Assert.Contains("Title=\"My Game\"", File.ReadAllText(Path.Combine(folder, "Properties/WMAppManifest.xml")));
-        foreach (var processed in new[] { "UnityEngine", "Assembly-CSharp", "Top" })
+        foreach (var processed in new[] { "UnityEngine", "Assembly-CSharp", "Zed" })
             Assert.Contains("rrw: " + Path.Combine(project, "Temp/StagingArea", processed + ".dll"), console.ToString());
         Assert.DoesNotContain("WinRTLegacy.dll\n", console.ToString().Replace("\r", ""));
     }
@@ -140,9 +140,9 @@ public class WindowsPhoneTests : IDisposable
     [Fact]
     public void PluginNotMarkedToProcessSkipsTheTools()
     {
-        Settings("Assets/Plugins/WP8/Top.dll", "Don't process", "True");
+        Settings("Assets/Plugins/WP8/Zed.dll", "Don't process", "True");
         Build();
-        Assert.DoesNotContain("StagingArea/Top.dll", console.ToString());
+        Assert.DoesNotContain("StagingArea/Zed.dll", console.ToString());
     }
 
     [Fact]
@@ -179,13 +179,13 @@ public class WindowsPhoneTests : IDisposable
     public void PluginFilesToCopyPreferWp8OnesWithTheirSymbols()
     {
         string plugins = Path.Combine(project, "Assets/Plugins");
-        File.WriteAllText(Path.Combine(plugins, "Top.pdb"), "symbols");
-        File.WriteAllText(Path.Combine(plugins, "WP8/Top.mdb"), "symbols");
+        File.WriteAllText(Path.Combine(plugins, "Zed.pdb"), "symbols");
+        File.WriteAllText(Path.Combine(plugins, "WP8/Zed.mdb"), "symbols");
         File.WriteAllText(Path.Combine(plugins, "WP8/Native.winmd"), "metadata");
         var files = module.CreateBuildPostprocessor().FindPluginFilesToCopy(plugins, out bool retain)
             .Select(f => f.Substring(plugins.Length + 1).Replace('\\', '/')).OrderBy(f => f).ToArray();
         Assert.False(retain);
-        Assert.Equal(new[] { "WP8/Native.dll", "WP8/Native.winmd", "WP8/Top.dll", "WP8/Top.mdb" }, files.Where(f => !f.EndsWith("Cpu.dll")));
+        Assert.Equal(new[] { "WP8/Native.dll", "WP8/Native.winmd", "WP8/Zed.dll", "WP8/Zed.mdb" }, files.Where(f => !f.EndsWith("Cpu.dll")));
         Assert.Single(files, f => f.EndsWith("Cpu.dll"));
     }
 
@@ -195,7 +195,7 @@ public class WindowsPhoneTests : IDisposable
         var extension = module.CreatePluginImporterExtension();
         var importers = PluginImporter.GetAllImporters();
         Assert.Equal(Path.Combine("ARM", "Cpu.dll"), extension.CalculateFinalPluginPath("WP8", importers.Single(i => i.assetPath.EndsWith("ARM/Cpu.dll"))));
-        Assert.Equal("Top.dll", extension.CalculateFinalPluginPath("WP8", importers.Single(i => i.assetPath == "Assets/Plugins/WP8/Top.dll")));
+        Assert.Equal("Zed.dll", extension.CalculateFinalPluginPath("WP8", importers.Single(i => i.assetPath == "Assets/Plugins/WP8/Zed.dll")));
         Assert.Equal(ScriptingImplementation.WinRTDotNET, PlayerSettings.GetScriptingBackend(BuildTargetGroup.WP8));
     }
 

@@ -42,15 +42,17 @@ static partial class Program
     {
         float seconds = float.Parse(options["seconds"] ?? "5", CultureInfo.InvariantCulture);
         var holds = options.All("hold").Select(h => Timed(h, 0.1f)).ToList();
-        var calls = options.All("call").Select(c => Timed(c, FrameTime)).ToList();
+        var calls = options.All("call").Select(c => Timed(c, 0)).ToList();
         string last = null;
         for (int frame = 0; frame * FrameTime < seconds - 1e-4f; frame++)
         {
             float t = frame * FrameTime;
             foreach (var key in holds.Select(h => h.name).Distinct())
                 Input.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), key), holds.Any(h => h.name == key && t >= h.from && t < h.to));
-            foreach (var call in calls.Where(c => t >= c.from && t < c.to))
+            // Each call once, on the first frame at or after its time
+            foreach (var call in calls.Where(c => t >= c.from - 1e-4f).ToList())
             {
+                calls.Remove(call);
                 if (call.name == "LoadScene") { SceneManager.LoadScene("Level2"); EngineLoop.LoadScene(MusicScene); Debug.Log("Loaded scene Level2"); }
                 else RInput.Instance.SendMessage(call.name);
             }

@@ -90,7 +90,7 @@ static partial class Program
             // Open windows first: they are in front of the panel
             foreach (var window in Resources.FindObjectsOfTypeAll(typeof(EditorWindow)))
             {
-                GUI.labels.Add("[" + ((EditorWindow)window).title + "]");
+                GUI.labels.Add("[window] " + ((EditorWindow)window).title);
                 window.GetType().GetMethod("OnGUI").Invoke(window, null);
             }
             panel();

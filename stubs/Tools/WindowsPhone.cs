@@ -129,6 +129,9 @@ static class WindowsPhone
             string path = Path.Combine(dir, pattern);
             Check(File.Exists(path), "MSB3030: could not find the file " + pattern + " that " + Path.GetFileName(project) + " names");
             files.Add((path, pattern.StartsWith("..") ? Path.GetFileName(pattern) : pattern));
+            // A WinRT component's implementation lies beside its .winmd and is packed with it
+            string implementation = Path.ChangeExtension(path, ".dll");
+            if (path.EndsWith(".winmd") && File.Exists(implementation)) files.Add((implementation, Path.ChangeExtension(files.Last().entry, ".dll")));
         }
 
         string xap = Path.Combine(dir, Expand(properties["OutputPath"]).Replace('\\', '/'), Expand(properties["XapFilename"]));

@@ -182,7 +182,7 @@ namespace UnityEditor
     public static class EditorGUI
     {
         public static string TextField(Rect position, GUIContent label, string text) => GUI.Field(label.text, text);
-        public static string PasswordField(Rect position, GUIContent label, string password) => GUI.Field(label.text, password);
+        public static string PasswordField(Rect position, GUIContent label, string password) => GUI.Field(label.text, password, true);
     }
 
     public static class EditorGUILayout
@@ -191,7 +191,7 @@ namespace UnityEditor
         public static Rect GetControlRect() => new Rect(0, 0, 100, 18);
         public static void LabelField(GUIContent label, GUIContent value) => GUILayout.Label(label.text + ": " + value.text);
         public static string TextField(GUIContent label, string text) => GUI.Field(label.text, text);
-        public static string PasswordField(GUIContent label, string password) => GUI.Field(label.text, password);
+        public static string PasswordField(GUIContent label, string password) => GUI.Field(label.text, password, true);
         public static bool Toggle(GUIContent label, bool value) => bool.Parse(GUI.Field(label.text, value.ToString()));
         public static Enum EnumPopup(GUIContent label, Enum selected) => (Enum)Enum.Parse(selected.GetType(), GUI.Field(label.text, selected.ToString()), true);
     }
@@ -236,8 +236,9 @@ namespace UnityEditor
             return Directory.GetFiles("Assets", "*", SearchOption.AllDirectories)
                 .Select(f => f.Replace('\\', '/'))
                 .Where(f => f.Contains("/Plugins/") && !f.EndsWith(".meta") && !f.EndsWith(".mdb") && !f.EndsWith(".pdb"))
-                .OrderBy(f => f, StringComparer.Ordinal)
                 .Select(f => importers.TryGetValue(f, out var i) ? i : importers[f] = new PluginImporter { assetPath = f })
+                // A platform folder's plugins come after the top-level ones, so one of the same name overrides them
+                .OrderBy(i => i.PlatformFolder != null).ThenBy(i => i.assetPath, StringComparer.Ordinal)
                 .ToArray();
         }
 

@@ -1,9 +1,11 @@
 // Stand-ins for the Unity engine's built-in components and services that the project calls:
 // 2D bodies and colliders (no forces, only velocity and contact tests), audio sources whose time
 // runs while playing (nothing is heard), the animator's parameters, the camera's size, gizmos
-// (nothing is drawn), time, keyboard input that the host presses, player prefs and the log.
+// (nothing is drawn), time, keyboard input that the host presses, player prefs kept in a file and the log.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 using System.Linq;
 
 namespace UnityEngine
@@ -251,17 +253,34 @@ namespace UnityEngine
         Mouse0, Mouse1, JoystickButton0, JoystickButton1
     }
 
+    /// <summary>Kept in the plain file $HOME/.playerprefs, a "key, type, value" line each (tab-separated):
+    /// read on first use, written on every change.</summary>
     public static class PlayerPrefs
     {
-        static readonly Dictionary<string, object> values = new Dictionary<string, object>();
-        static T Get<T>(string key, T defaultValue) => values.TryGetValue(key, out var v) && v is T t ? t : defaultValue;
+        static string FilePath => Path.Combine(Environment.GetEnvironmentVariable("HOME"), ".playerprefs");
+        static Dictionary<string, object> values;
+        static Dictionary<string, object> Values => values ?? (values = !File.Exists(FilePath) ? new Dictionary<string, object>()
+            : File.ReadAllLines(FilePath).Select(l => l.Split(new[] { '\t' }, 3)).ToDictionary(p => p[0], p => Parse(p[1], p[2])));
+        static object Parse(string type, string text) =>
+            type == "int" ? int.Parse(text, CultureInfo.InvariantCulture) : type == "float" ? float.Parse(text, CultureInfo.InvariantCulture) : (object)text;
+        static T Get<T>(string key, T defaultValue) => Values.TryGetValue(key, out var v) && v is T t ? t : defaultValue;
+        static void Set(string key, object value)
+        {
+            Values[key] = value;
+            File.WriteAllLines(FilePath, values.Select(kv => kv.Key + "\t" + (kv.Value is int ? "int" : kv.Value is float ? "float" : "string")
+                + "\t" + Convert.ToString(kv.Value, CultureInfo.InvariantCulture)));
+        }
         public static string GetString(string key, string defaultValue = "") => Get(key, defaultValue);
         public static int GetInt(string key, int defaultValue = 0) => Get(key, defaultValue);
         public static float GetFloat(string key, float defaultValue = 0) => Get(key, defaultValue);
-        public static void SetString(string key, string value) { values[key] = value; }
-        public static void SetInt(string key, int value) { values[key] = value; }
-        public static void SetFloat(string key, float value) { values[key] = value; }
-        public static void DeleteAll() { values.Clear(); }
+        public static void SetString(string key, string value) => Set(key, value);
+        public static void SetInt(string key, int value) => Set(key, value);
+        public static void SetFloat(string key, float value) => Set(key, value);
+        public static void DeleteAll()
+        {
+            values = new Dictionary<string, object>();
+            File.Delete(FilePath);
+        }
     }
 
     public enum LogType { Error, Assert, Warning, Log, Exception }

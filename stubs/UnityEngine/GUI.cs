@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's immediate-mode GUI. Nothing is drawn: a button returns true when
 // the host has clicked its label (and GUI is enabled), a field returns what the host typed for its
-// label, and the labels drawn are kept so the host can show them.
+// label, and every control drawn is kept as a line of text so the host can show it.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -37,16 +37,20 @@ namespace UnityEngine
         public static readonly List<string> clicks = new List<string>();
         /// <summary>Host side: values typed by field label, consumed by the next field drawn with that label.</summary>
         public static readonly Dictionary<string, string> typed = new Dictionary<string, string>();
-        /// <summary>The labels drawn since the host last cleared it.</summary>
+        /// <summary>The controls drawn since the host last cleared it, a line each in the order drawn.</summary>
         public static readonly List<string> labels = new List<string>();
 
-        public static bool Clicked(string label) => enabled && clicks.Remove(label);
-
-        public static string Field(string label, string value)
+        public static bool Clicked(string label)
         {
-            if (!typed.TryGetValue(label, out var v)) return value;
-            typed.Remove(label);
-            return v;
+            labels.Add("[" + label + "]" + (enabled ? "" : " (disabled)"));
+            return enabled && clicks.Remove(label);
+        }
+
+        public static string Field(string label, string value, bool masked = false)
+        {
+            if (typed.TryGetValue(label, out var v)) { typed.Remove(label); value = v; }
+            labels.Add(label + " = " + (masked ? new string('*', (value ?? "").Length) : value));
+            return value;
         }
     }
 
