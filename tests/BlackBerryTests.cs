@@ -66,18 +66,18 @@ public class BlackBerryTests : IDisposable
 
     void Register() => Register(TokenFile("Version=1\nHMAC=0123\n"), "Example", "pw", "pw");
 
-    string CreateToken()
+    string CreateToken(string name = "debugtoken.bar")
     {
-        string token = Path.Combine(output, "debugtoken.bar");
+        string token = Path.Combine(output, name);
         EditorUtility.filePanelAnswers.Enqueue(token);
         Settings("PlayerSettings.BlackBerryCreateToken");
         return token;
     }
 
-    string Build(BuildOptions options = BuildOptions.None)
+    string Build(BuildOptions options = BuildOptions.None, string name = "game.bar")
     {
         Environment.CurrentDirectory = project;
-        string staging = Path.Combine(project, "Temp/StagingArea"), installPath = Path.Combine(output, "game.bar");
+        string staging = Path.Combine(project, "Temp/StagingArea"), installPath = Path.Combine(output, name);
         FileUtil.DeleteFileOrDirectory(staging);
         Directory.CreateDirectory(Path.Combine(staging, "Data/Managed"));
         module.CreateBuildPostprocessor().PostProcess(new BuildPostProcessArgs
@@ -111,6 +111,37 @@ public class BlackBerryTests : IDisposable
         Assert.NotNull(Entry(bar, "META-INF/AUTHOR.SF"));
         Assert.DoesNotContain("Application-Development-Mode", Entry(bar, "META-INF/MANIFEST.MF"));
         Assert.Contains("launched Game", File.ReadAllText(Path.Combine(devicePath, "apps/com.example.game/logs/log")));
+    }
+
+    [Fact]
+    public void NamesWithSpacesOrMarkupAreKeptWhole()
+    {
+        Register();
+        string token = CreateToken("debug token.bar");
+        Assert.Equal(token, PlayerSettings.BlackBerry.tokenPath);
+        Settings("PlayerSettings.BlackBerryRenewToken", "PlayerSettings.BlackBerryUploadToken");
+        Assert.True(File.Exists(Path.Combine(devicePath, "debugtoken.bar")));
+
+        PlayerSettings.productName = "Tom & Jerry <2>";
+        PlayerSettings.companyName = "A & B";
+        EditorUserBuildSettings.blackberryBuildType = BlackBerryBuildType.Release;
+        string descriptor = Entry(Build(BuildOptions.AutoRunPlayer, "my game.bar"), "bar-descriptor.xml");
+        Assert.Contains("<name>Tom &amp; Jerry &lt;2&gt;</name>", descriptor);
+        Assert.Contains("<publisher>A &amp; B</publisher>", descriptor);
+        Assert.Contains("launched Tom & Jerry <2>", File.ReadAllText(Path.Combine(devicePath, "apps/com.example.game/logs/log")));
+    }
+
+    [Fact]
+    public void ToolsReportNoSuccessWithoutJava()
+    {
+        Register();
+        CreateToken();
+        string path = Environment.GetEnvironmentVariable("PATH");
+        Environment.SetEnvironmentVariable("PATH", home);
+        try { Settings("PlayerSettings.BlackBerryUploadToken"); }
+        finally { Environment.SetEnvironmentVariable("PATH", path); }
+        Assert.DoesNotContain("PlayerSettings.BlackBerryDebugUploadSuccess", Logs);
+        Assert.Contains("PlayerSettings.BlackBerryNeedsJavaError", Logs);
     }
 
     [Fact]

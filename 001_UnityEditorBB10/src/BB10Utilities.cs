@@ -35,7 +35,7 @@ namespace UnityEditor.BB10
 
         public static BarDetails GetDebugTokenDetails(string path)
         {
-            var result = ExecuteSystemProcess(packager_exe, "-listmanifest " + Path.GetFileName(path), Path.GetDirectoryName(path));
+            var result = ExecuteSystemProcess(packager_exe, "-listmanifest " + QuoteArgument(Path.GetFileName(path)), Path.GetDirectoryName(path));
             BarDetails details = new BarDetails();
             details.isValid = IsValidResponse(result, true);
 
@@ -155,7 +155,7 @@ namespace UnityEditor.BB10
                 pins.Append(" -devicepin ").Append(pin);
             }
 
-            var result = ExecuteSystemProcess(tokenrequest_exe, string.Format("-cskpass {0} -storepass {0} {1} {2} ", QuoteArgument(PlayerSettings.BlackBerry.cskPassword), pins, Path.GetFileName(debugTokenPath)), Path.GetDirectoryName(debugTokenPath), true, "Creating Debug Token", "Communicating with BlackBerry");
+            var result = ExecuteSystemProcess(tokenrequest_exe, string.Format("-cskpass {0} -storepass {0} {1} {2} ", QuoteArgument(PlayerSettings.BlackBerry.cskPassword), pins, QuoteArgument(Path.GetFileName(debugTokenPath))), Path.GetDirectoryName(debugTokenPath), true, "Creating Debug Token", "Communicating with BlackBerry");
             bool success = IsValidResponse(result, true);
             if (success)
             {
@@ -168,7 +168,10 @@ namespace UnityEditor.BB10
         public static void RenewDebugToken(string debugToken)
         {
             BarDetails details = GetDebugTokenDetails(debugToken);
-            CreateDebugToken(debugToken, details.devicePINs);
+            if (details.isValid)
+            {
+                CreateDebugToken(debugToken, details.devicePINs);
+            }
         }
 
         public static void UploadDebugToken()
@@ -181,7 +184,7 @@ namespace UnityEditor.BB10
                 return;
             }
 
-            var result = ExecuteSystemProcess(deploy_exe, string.Format("-installDebugToken {0} -device {1} -password {2}", Path.GetFileName(PlayerSettings.BlackBerry.tokenPath), QuoteArgument(PlayerSettings.BlackBerry.deviceAddress), QuoteArgument(PlayerSettings.BlackBerry.devicePassword)), Path.GetDirectoryName(PlayerSettings.BlackBerry.tokenPath), true, "Uploading Debug Token", "Uploading...");
+            var result = ExecuteSystemProcess(deploy_exe, string.Format("-installDebugToken {0} -device {1} -password {2}", QuoteArgument(Path.GetFileName(PlayerSettings.BlackBerry.tokenPath)), QuoteArgument(PlayerSettings.BlackBerry.deviceAddress), QuoteArgument(PlayerSettings.BlackBerry.devicePassword)), Path.GetDirectoryName(PlayerSettings.BlackBerry.tokenPath), true, "Uploading Debug Token", "Uploading...");
             bool success = IsValidResponse(result, true);
             if (success)
             {
@@ -229,7 +232,7 @@ namespace UnityEditor.BB10
                 return false;
             }
 
-            success = ExecuteCommandWithRetries(signer_exe, string.Format("-storepass {0} {1}", QuoteArgument(PlayerSettings.BlackBerry.cskPassword), installName), installDirectory, NUM_RETRIES);
+            success = ExecuteCommandWithRetries(signer_exe, string.Format("-storepass {0} {1}", QuoteArgument(PlayerSettings.BlackBerry.cskPassword), QuoteArgument(installName)), installDirectory, NUM_RETRIES);
             return success;
         }
 
@@ -247,12 +250,12 @@ namespace UnityEditor.BB10
 
             if (success)
             {
-                success = ExecuteCommandWithRetries(signer_exe, string.Format("-cskpass {0} -storepass {0} {1} RDK", QuoteArgument(PlayerSettings.BlackBerry.cskPassword), installName), installDirectory, NUM_RETRIES);
+                success = ExecuteCommandWithRetries(signer_exe, string.Format("-cskpass {0} -storepass {0} {1} RDK", QuoteArgument(PlayerSettings.BlackBerry.cskPassword), QuoteArgument(installName)), installDirectory, NUM_RETRIES);
             }
 
             if (success)
             {
-                success = ExecuteCommandWithRetries(signer_exe, string.Format("-cskpass {0} -storepass {0} {1} author", QuoteArgument(PlayerSettings.BlackBerry.cskPassword), installName), installDirectory, NUM_RETRIES);
+                success = ExecuteCommandWithRetries(signer_exe, string.Format("-cskpass {0} -storepass {0} {1} author", QuoteArgument(PlayerSettings.BlackBerry.cskPassword), QuoteArgument(installName)), installDirectory, NUM_RETRIES);
             }
 
             return success;
@@ -276,13 +279,13 @@ namespace UnityEditor.BB10
 
         public static bool InstallBarPackage(string installName, string installDirectory)
         {
-            var result = ExecuteSystemProcess(deploy_exe, string.Format("-installApp -device {0} -password {1} -package {2} -devMode", QuoteArgument(PlayerSettings.BlackBerry.deviceAddress), QuoteArgument(PlayerSettings.BlackBerry.devicePassword), installName), installDirectory);
+            var result = ExecuteSystemProcess(deploy_exe, string.Format("-installApp -device {0} -password {1} -package {2} -devMode", QuoteArgument(PlayerSettings.BlackBerry.deviceAddress), QuoteArgument(PlayerSettings.BlackBerry.devicePassword), QuoteArgument(installName)), installDirectory);
             return IsValidResponse(result, true);
         }
 
         public static bool LaunchBarPackage(string installName, string installDirectory)
         {
-            var result = ExecuteSystemProcess(deploy_exe, string.Format("-launchApp -device {0} -password {1} -package {2} -devMode", QuoteArgument(PlayerSettings.BlackBerry.deviceAddress), QuoteArgument(PlayerSettings.BlackBerry.devicePassword), installName), installDirectory);
+            var result = ExecuteSystemProcess(deploy_exe, string.Format("-launchApp -device {0} -password {1} -package {2} -devMode", QuoteArgument(PlayerSettings.BlackBerry.deviceAddress), QuoteArgument(PlayerSettings.BlackBerry.devicePassword), QuoteArgument(installName)), installDirectory);
             return IsValidResponse(result, true);
         }
 
@@ -372,8 +375,10 @@ namespace UnityEditor.BB10
 
         public static bool IsValidBBRegFile(string path)
         {
-            TextReader tr = new StreamReader(path);
-            return tr.ReadToEnd().Contains("HMAC=");
+            using (TextReader tr = new StreamReader(path))
+            {
+                return tr.ReadToEnd().Contains("HMAC=");
+            }
         }
 
         public static void ProcessAndUploadBar()
@@ -473,7 +478,8 @@ namespace UnityEditor.BB10
         {
             if (!CheckJava())
             {
-                return string.Empty;
+                // Not empty, as an empty output passes for a tool that ran without errors
+                return "Error: Java is needed to run " + Path.GetFileName(command);
             }
 
             if (displayProgress)

@@ -4,6 +4,7 @@ using System;
 using System.Diagnostics;
 using System.Text.RegularExpressions;
 using System.IO;
+using System.Security;
 
 
 namespace UnityEditor.BB10
@@ -127,14 +128,16 @@ namespace UnityEditor.BB10
 				// debug packages will stay unsigned, release packages will be signed
 				bool isDebug = (EditorUserBuildSettings.blackberryBuildType == BlackBerryBuildType.Debug);
 				
-				EditorUtility.DisplayCancelableProgressBar("Packaging", EditorGUIUtility.TextContent("PlayerSettings.BlackBerryCreateApplicationPackage").text, (currentProgress += 1.0f) / totalProgress);
+				if(EditorUtility.DisplayCancelableProgressBar("Packaging", EditorGUIUtility.TextContent("PlayerSettings.BlackBerryCreateApplicationPackage").text, (currentProgress += 1.0f) / totalProgress))
+					return;
 				if(BB10Utilities.CreateBarPackage(binaryPath, hasIcon, isDebug, hasSquareSplash, hasLandscapeSplash, hasPortraitSplash, stagingArea))
 				{
 					FileUtil.UnityFileCopy(Path.Combine(stagingArea, binaryPath), Path.Combine(path, binaryPath), true);
 					
 					if(!isDebug)
 					{
-						EditorUtility.DisplayCancelableProgressBar("Signing", EditorGUIUtility.TextContent("PlayerSettings.BlackBerrySigningApplication").text, (currentProgress += 1.0f) / totalProgress);
+						if(EditorUtility.DisplayCancelableProgressBar("Signing", EditorGUIUtility.TextContent("PlayerSettings.BlackBerrySigningApplication").text, (currentProgress += 1.0f) / totalProgress))
+							return;
 						if(BB10Utilities.IsSystemLegacyRegistered())
 						{
 							if(!BB10Utilities.LegacySignBarPackage(binaryPath, path))
@@ -149,10 +152,12 @@ namespace UnityEditor.BB10
 					
 					if(shouldInstall)
 					{
-						EditorUtility.DisplayCancelableProgressBar("Installing", EditorGUIUtility.TextContent("PlayerSettings.BlackBerryInstallingApplication").text, (currentProgress += 1.0f) / totalProgress);
+						if(EditorUtility.DisplayCancelableProgressBar("Installing", EditorGUIUtility.TextContent("PlayerSettings.BlackBerryInstallingApplication").text, (currentProgress += 1.0f) / totalProgress))
+							return;
 						if(BB10Utilities.InstallBarPackage(binaryPath, path))
 						{
-							EditorUtility.DisplayCancelableProgressBar("Launching", EditorGUIUtility.TextContent("PlayerSettings.BlackBerryLaunchingApplication").text, (currentProgress += 1.0f) / totalProgress);
+							if(EditorUtility.DisplayCancelableProgressBar("Launching", EditorGUIUtility.TextContent("PlayerSettings.BlackBerryLaunchingApplication").text, (currentProgress += 1.0f) / totalProgress))
+								return;
 							BB10Utilities.LaunchBarPackage(binaryPath, path);
 						}
 					}
@@ -225,13 +230,13 @@ namespace UnityEditor.BB10
 			
 			tw.WriteLine("\t<env var=\"LD_LIBRARY_PATH\" value=\"$LD_LIBRARY_PATH:app/native/lib\"/>");
 			
-			tw.WriteLine("\t<author>" + PlayerSettings.BlackBerry.tokenAuthor + "</author>");
+			tw.WriteLine("\t<author>" + SecurityElement.Escape(PlayerSettings.BlackBerry.tokenAuthor) + "</author>");
 			tw.WriteLine("\t<authorId>" + PlayerSettings.BlackBerry.tokenAuthorId + "</authorId>");
 			tw.WriteLine("\t<id>" + packageName + "</id>");
 			tw.WriteLine("\t<filename>Release/BlackBerryPlayer</filename>");
-			tw.WriteLine("\t<name>" + appName + "</name>");
+			tw.WriteLine("\t<name>" + SecurityElement.Escape(appName) + "</name>");
 			tw.WriteLine("\t<description>Powered by Unity3D</description>");
-			tw.WriteLine("\t<publisher>" + publisherName + "</publisher>");
+			tw.WriteLine("\t<publisher>" + SecurityElement.Escape(publisherName) + "</publisher>");
 			tw.WriteLine("\t<versionNumber>" + version_buildId[0] + "</versionNumber>");
 			
 			if(!version_buildId[1].Equals("-1"))
