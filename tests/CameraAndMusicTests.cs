@@ -134,4 +134,15 @@ public class CameraAndMusicTests : GameScene
         Assert.True(music != null && music.CurrentlyPlaying.isPlaying);
         Object.DestroyImmediate(music.gameObject);
     }
+
+    [Fact]
+    public void MusicWithNoLoopFromEndLoopsWhenTheTrackEnds()
+    {
+        BGMController music = null;
+        EngineLoop.LoadScene(() => music = Add<BGMController>(Make("Music"), b => { Add<AudioSource>(b.gameObject); b.Music = Clip("theme", 2); b.LoopBackTo = 0.5f; }));
+        Run(2.2f);
+        Assert.True(music.CurrentlyPlaying.isPlaying);
+        Assert.InRange(music.CurrentlyPlaying.time, 0.5f, 0.75f);
+        Object.DestroyImmediate(music.gameObject);
+    }
 }

@@ -7,12 +7,13 @@ public class LevelTests : GameScene
     [Fact]
     public void LevelPiecesMove()
     {
-        Mover block = null;
+        Mover block = null, tilted = null;
         GameObject crate = null, saw = null, turret = null, spark = null, podoboo = null;
         Animator belt = null;
         EngineLoop.LoadScene(() =>
         {
             block = Add<Mover>(Make("Block", 0, 5), m => m.Speed = 2);
+            tilted = Add<Mover>(Make("Tilted"), m => { m.Speed = 2; m.transform.rotation = Quaternion.Euler(0, 0, 90); });
             var conveyor = Make("Conveyor", 10, 0);
             belt = Add<Animator>(conveyor);
             Add<MoveChildren>(conveyor, m => m.Speed = new Vector3(-4, 0, 0));
@@ -30,6 +31,7 @@ public class LevelTests : GameScene
         });
         Run(0.5f);
         Assert.Equal(new Vector3(0, 4, 0), block.transform.position);
+        Near(new Vector3(1, 0, 0), tilted.transform.position);
         Assert.Equal(new Vector3(8, 1, 0), crate.transform.position);
         Assert.Equal(2, belt.speed);
         Assert.Equal(360 - 45, saw.transform.rotation.eulerAngles.z, 1);
@@ -44,21 +46,24 @@ public class LevelTests : GameScene
     [Fact]
     public void PathFollowerFindsItsSegmentAndDelta()
     {
-        PathFollower platform = null;
-        EngineLoop.LoadScene(() => platform = Add<PathFollower>(Make("Platform", 1, 1), p =>
+        PathFollower platform = null, atOrigin = null;
+        void Path(PathFollower p)
         {
             p.Offsets = new List<Vector3> { Vector3.zero, new Vector3(3, 0, 0), new Vector3(3, 4, 0) };
             p.reverseScaleX = new List<bool> { false, true };
             p.Speed = 6;
-        }));
+        }
+        EngineLoop.LoadScene(() => { platform = Add<PathFollower>(Make("Platform", 1, 1), Path); atOrigin = Add<PathFollower>(Make("AtOrigin"), Path); });
         Run(1);
         Assert.Equal(12, platform.pathLength, 3);
         Assert.Equal(1, platform.point.index);
         Assert.Equal(0.75f, platform.point.delta, 2);
         Near(new Vector3(4, 4, 0), platform.transform.position);
+        Near(new Vector3(3, 3, 0), atOrigin.transform.position);
         Assert.Equal(-1, platform.transform.localScale.x);
         Run(1.5f);
         Near(new Vector3(4, 1, 0), platform.transform.position);
+        Near(new Vector3(3, 0, 0), atOrigin.transform.position);
         Assert.Equal(1, platform.transform.localScale.x);
     }
 
@@ -78,6 +83,20 @@ public class LevelTests : GameScene
         });
         Hold(push > 0 ? KeyCode.UpArrow : KeyCode.DownArrow, 2);
         Assert.Equal(new Vector3(5, 5 + expected, 0), wall.transform.position);
+    }
+
+    [Fact]
+    public void HorizontalWallFollowsTheHorizontalAxis()
+    {
+        PlayerMoveableWall wall = null;
+        EngineLoop.LoadScene(() =>
+        {
+            Controls();
+            wall = Add<PlayerMoveableWall>(Make("Wall", 5, 5), w => { w.MoveHoriz = true; w.Bounds = new Vector3(2, 0, 0); });
+        });
+        Hold(KeyCode.UpArrow, 1);
+        Hold(KeyCode.LeftArrow, 2);
+        Assert.Equal(new Vector3(3, 5, 0), wall.transform.position);
     }
 
     [Fact]

@@ -150,8 +150,9 @@ public class BGMController : MonoBehaviour
 				firstPlay = false;
 			}
 			
-			// Example: a 120 s track with LoopFromEnd 2 switches once time passes 118.
-			if (CurrentlyPlaying.time > Music.length-LoopFromEnd)
+			// Example: a 120 s track with LoopFromEnd 2 switches once time passes 118; with LoopFromEnd 0
+			// the source stops at the end, resetting its time, so a stopped source switches too.
+			if (CurrentlyPlaying.time > Music.length-LoopFromEnd || (NextPlaying != null && !CurrentlyPlaying.isPlaying))
 			{
 				var backup = CurrentlyPlaying;
 				

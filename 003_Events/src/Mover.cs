@@ -12,7 +12,7 @@ public class Mover : MonoBehaviour
 	
 	void Update()
 	{
-		transform.Translate(-transform.up * Time.deltaTime * Speed);
+		transform.Translate(-Vector3.up * Time.deltaTime * Speed);
 	}
 	
 	void OnTriggerEnter2D(Collider2D c)

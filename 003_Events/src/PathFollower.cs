@@ -10,7 +10,7 @@ public class PathFollower : MonoBehaviour
 	public List<bool> reverseScaleX;
 	public float Speed = 1;
 	
-	private Vector3 startPosition;
+	private Vector3? startPosition;
 	
 	// Store our path length
 	public float pathLength;
@@ -105,9 +105,8 @@ public class PathFollower : MonoBehaviour
 	public Vector3 GetPosition(int n)
 	{
 		
-		// Before Start runs (editor gizmos), or if the object started at the world origin, offsets
-		// are taken from the current position.
-		return (startPosition != Vector3.zero ? startPosition : transform.position) + Offsets[n % Offsets.Count];
+		// Before Start runs (editor gizmos), offsets are taken from the current position.
+		return (startPosition ?? transform.position) + Offsets[n % Offsets.Count];
 	}
 	
 	// Update is called once per frame

@@ -45,7 +45,7 @@ public class PlayerMoveableWall : MonoBehaviour
 		{
 			
 			// See if we're being told to move in a particular direction
-			var move = RInput.GetAxis("Vertical");
+			var move = RInput.GetAxis("Horizontal");
 			
 			// If so...
 			if(move != 0)
