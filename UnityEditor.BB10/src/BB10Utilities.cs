@@ -350,11 +350,11 @@ namespace UnityEditor.BB10
 
         public static void RestoreRegistration()
         {
-            string destination = EditorUtility.OpenFilePanel(EditorGUIUtility.TextContent("PlayerSettings.BlackBerrySelectBackupFile").text, GetRegistrationPath(), "zip");
-            if (File.Exists(destination))
+            string backupFile = EditorUtility.OpenFilePanel(EditorGUIUtility.TextContent("PlayerSettings.BlackBerrySelectBackupFile").text, GetRegistrationPath(), "zip");
+            if (File.Exists(backupFile))
             {
                 FastZip fz = new FastZip();
-                fz.ExtractZip(destination, GetRegistrationPath(), null);
+                fz.ExtractZip(backupFile, GetRegistrationPath(), null);
             }
         }
 
@@ -383,8 +383,8 @@ namespace UnityEditor.BB10
 
         public static void ProcessAndUploadBar()
         {
-            string workingDir = EditorUtility.OpenFilePanel(EditorGUIUtility.TextContent("Select Bar").text, string.Empty, "bar");
-            if (string.IsNullOrEmpty(workingDir))
+            string barPath = EditorUtility.OpenFilePanel(EditorGUIUtility.TextContent("Select Bar").text, string.Empty, "bar");
+            if (string.IsNullOrEmpty(barPath))
             {
                 return;
             }
@@ -395,16 +395,16 @@ namespace UnityEditor.BB10
                 FileUtil.DeleteFileOrDirectory(extBar);
             }
             FastZip fz = new FastZip();
-            fz.ExtractZip(workingDir, extBar, string.Empty);
+            fz.ExtractZip(barPath, extBar, string.Empty);
             string manifest = Path.Combine(extBar, "META-INF/MANIFEST.MF");
             // We need to adjust the contents of the manifest file
             if (!File.ReadAllText(manifest).Contains(PlayerSettings.BlackBerry.tokenAuthorId))
             {
                 File.WriteAllText(manifest, Regex.Replace(File.ReadAllText(manifest), "\n.*Package-Author:.*\n", "\nPackage-Author: " + PlayerSettings.BlackBerry.tokenAuthor + "\n"));
                 File.WriteAllText(manifest, Regex.Replace(File.ReadAllText(manifest), "\n.*Package-Author-Id:.*\n", "\nPackage-Author-Id: " + PlayerSettings.BlackBerry.tokenAuthorId + "\n"));
-                fz.CreateZip(workingDir, extBar, true, string.Empty);
+                fz.CreateZip(barPath, extBar, true, string.Empty);
             }
-            InstallBarPackage(Path.GetFileName(workingDir), Path.GetDirectoryName(workingDir));
+            InstallBarPackage(Path.GetFileName(barPath), Path.GetDirectoryName(barPath));
         }
 
         private static void PrepareToolPaths()

@@ -24,7 +24,7 @@ namespace UnityEditor.BB10
 		
 		static internal void PostProcess(BuildTarget target, string stagingAreaData, string stagingArea, string stagingAreaDataManaged, string playerPackage, string installPath, string companyName, string productName, BuildOptions options)
 		{
-			bool shouldInstall     = ( ( (options & BuildOptions.AutoRunPlayer) == 0 ) ? false : true );
+			bool shouldInstall     = (options & BuildOptions.AutoRunPlayer) != 0;
 			float currentProgress  = 0.0f;
 			float totalProgress    = ( shouldInstall  ? 5 : 3 );
 			
@@ -41,12 +41,7 @@ namespace UnityEditor.BB10
 					return;
 				}
 				
-				String ipRegex = @"(\d+\.){3}\d+";
-				
-				Regex r = new Regex(ipRegex, RegexOptions.IgnoreCase);
-				Match m = r.Match(deviceAddress);
-				
-				if(!m.Success)
+				if(!Regex.IsMatch(deviceAddress, @"(\d+\.){3}\d+"))
 				{
 					EditorUtility.DisplayDialog("Error", EditorGUIUtility.TextContent("PlayerSettings.BlackBerryInvalidIPAddressError").text, "Ok");
 					return;
@@ -73,7 +68,7 @@ namespace UnityEditor.BB10
 				FileUtil.CopyDirectoryRecursive("Assets/StreamingAssets", Path.Combine(stagingAreaData, "Raw"), true, true);
 			}
 			
-			String prefsFile = Path.Combine(stagingArea, "bar-descriptor.xml");
+			String manifestFile = Path.Combine(stagingArea, "bar-descriptor.xml");
 			
 			String bundleId = PlayerSettings.bundleIdentifier;
 			if(bundleId.Length > MAX_PACKAGE_ID_LENGTH)
@@ -92,14 +87,14 @@ namespace UnityEditor.BB10
 			bool hasSquareSplash	= File.Exists(Path.Combine(stagingArea, "app_splash_square.png"));
 			bool hasIcon			= File.Exists(Path.Combine(stagingArea, "app_icon.png"));
 			
-			if(!CreateManifest(prefsFile, bundleId, 
+			if(!CreateManifest(manifestFile, bundleId, 
 						PlayerSettings.productName, PlayerSettings.companyName, 
 						hasIcon 		 ? "app_icon.png" 			: String.Empty, 
 						hasSquareSplash  ? "app_splash_square.png" 	: String.Empty, 
 						hasLandscapeSplash ? "app_splash_landscape.png" : String.Empty,
 						hasPortraitSplash  ? "app_splash_portrait.png" 	: String.Empty, 
 						parsedVersion, options)) {
-				UnityEngine.Debug.LogError(EditorGUIUtility.TextContent("PlayerSettings.BlackBerryManifestCreateError").text + " " + prefsFile);
+				UnityEngine.Debug.LogError(EditorGUIUtility.TextContent("PlayerSettings.BlackBerryManifestCreateError").text + " " + manifestFile);
 				return;
 			}
 			
