@@ -29,8 +29,8 @@ static class PostProcessWP8Player
                 null);
             if (referenceAssembliesPath == null)
             {
-                string xDir = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86);
-                referenceAssembliesPath = Path.Combine(xDir, @"Reference Assemblies\Microsoft\Framework\WindowsPhone\v8.0");
+                string programFilesX86 = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86);
+                referenceAssembliesPath = Path.Combine(programFilesX86, @"Reference Assemblies\Microsoft\Framework\WindowsPhone\v8.0");
             }
             // remove any trailing slash so it doesn't conflict with the framework path if it is the same on disk
             if (referenceAssembliesPath.EndsWith(@"\", StringComparison.InvariantCulture))
@@ -51,8 +51,8 @@ static class PostProcessWP8Player
                 "InstallationFolder");
             if (platformAssemblyPath == null)
             {
-                string xDir = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86);
-                platformAssemblyPath = Path.Combine(xDir, @"Windows Phone Kits\8.0");
+                string programFilesX86 = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86);
+                platformAssemblyPath = Path.Combine(programFilesX86, @"Windows Phone Kits\8.0");
             }
 
             platformAssemblyPath = Path.Combine(platformAssemblyPath, @"Windows MetaData\Windows.winmd");
@@ -70,8 +70,8 @@ static class PostProcessWP8Player
                 null);
             if (additionalAssemblyPath == null)
             {
-                string xDir = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86);
-                additionalAssemblyPath = Path.Combine(xDir, @"Microsoft SDKs\Windows Phone\v8.0\Libraries");
+                string programFilesX86 = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86);
+                additionalAssemblyPath = Path.Combine(programFilesX86, @"Microsoft SDKs\Windows Phone\v8.0\Libraries");
             }
             // remove any trailing slash so it doesn't conflict with the framework path if it is the same on disk
             if (additionalAssemblyPath.EndsWith(@"\", StringComparison.InvariantCulture))
@@ -102,7 +102,7 @@ static class PostProcessWP8Player
         CreateDirectoryIfMissing(Path.Combine(root, directory));
     }
 
-    private static void ReplaceDirectoyEx(string srcDirectory, string dstDirectory)
+    private static void ReplaceDirectoryEx(string srcDirectory, string dstDirectory)
     {
         CreateDirectoryIfMissing(dstDirectory);
 
@@ -558,7 +558,7 @@ static class PostProcessWP8Player
         if (!sourceBuild)
         {
             CreateDirectoryIfMissing(installPath);
-            ReplaceDirectoyEx(Utility.CombinePath(playerPackage, "Players"), Utility.CombinePath(installPath, "Players"));
+            ReplaceDirectoryEx(Utility.CombinePath(playerPackage, "Players"), Utility.CombinePath(installPath, "Players"));
         }
         else 
         {

@@ -176,19 +176,19 @@ namespace UnityEditor.WP8
             return strResult;
         }
 
-        private static string Build(string installPath, string packageName, string configuration, string platform)
+        private static string Build(string installPath, string vsName, string configuration, string platform)
         {
             string msbuildPath = Path.Combine(Utility.GetFrameworkPath(), "MSBuild.exe");
             string arguments = string.Format(
                 "\"{0}\\{1}.sln\" /nologo /maxcpucount /p:Configuration={2} /p:Platform={3} /clp:Verbosity=minimal",
-                installPath, packageName, configuration, platform);
+                installPath, vsName, configuration, platform);
             string output;
             int exitCode = Utility.RunAndWait(msbuildPath, arguments, out output);
             if (exitCode != 0)
             {
                 throw new Exception("Failed to build Visual Studio project. Output:\n" + output);
             }
-            return Path.Combine(installPath, string.Format(@"{0}\Bin\{2}\{1}\{0}_{1}_{2}.xap", packageName, configuration, platform));
+            return Path.Combine(installPath, string.Format(@"{0}\Bin\{2}\{1}\{0}_{1}_{2}.xap", vsName, configuration, platform));
         }
 
         private static void Run(string playerPackage, string xap)
