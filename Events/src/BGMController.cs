@@ -65,7 +65,7 @@ public class BGMController : MonoBehaviour
 		if (NextPlaying == null)
 		{
 			GameObject g = new GameObject("AudioSource");
-			NextPlaying = g.AddComponent(typeof(AudioSource)) as AudioSource;
+			NextPlaying = g.AddComponent<AudioSource>();
 
 			NextPlaying.playOnAwake = false;
 			// Overwritten at each switch; the loop point is always applied in LateUpdate.

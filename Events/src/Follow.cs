@@ -7,8 +7,8 @@ public class Follow : MonoBehaviour
     public Transform Target;
     public Camera cam;
     public AudioClip[] Swish;
-    int _swishn = 0;
-    private AudioClip _swish { get { return Swish[++_swishn % Swish.Length]; } }
+    int swishIndex = 0;
+    private AudioClip nextSwish { get { return Swish[++swishIndex % Swish.Length]; } }
 
     [System.Serializable]
     public class ScreenShow
@@ -87,7 +87,7 @@ public class Follow : MonoBehaviour
                 GridX = GetGridCoords(Pos.x, Step * ortho * Aspect);
                 GridY = GetGridCoords(Pos.y, Step * ortho);
                 SetupGridOn(GridX, GridY);
-                AudioSource.PlayClipAtPoint(_swish, transform.position);
+                AudioSource.PlayClipAtPoint(nextSwish, transform.position);
             }
                         
             Time.timeScale = 0;

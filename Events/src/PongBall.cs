@@ -33,12 +33,5 @@ public class PongBall : MonoBehaviour
 		{
 			c.collider.BroadcastMessage("Spawn");
 		}
-		
-		if (c.collider.GetComponent<PlayerMoveableWall>() != null)
-		{
-			var directionX = Mathf.Sign(rb.velocity.x);
-			
-			var directionY = Mathf.Clamp(transform.position.y - c.collider.transform.position.y,-1,1);
-		}
 	}
 }

@@ -70,8 +70,8 @@ public class RInput : MonoBehaviour
     [ContextMenu("Set Defaults")]
     void SetDefaults()
     {
-        DefaultMaps = _InputMaps.ToArray().ToList();
-        DefaultAxes = _InputAxes.ToArray().ToList();
+        DefaultMaps = _InputMaps.ToList();
+        DefaultAxes = _InputAxes.ToList();
     }
 
     private void GetAxisSaved(InputAxis Existing, int index)
@@ -224,11 +224,11 @@ public class RInput : MonoBehaviour
     [ContextMenu("Load from Player Prefs")]
     public void LoadFromSettings()
     {
-        for (int i = 0; i < InputAxes.Count(); i++)
+        for (int i = 0; i < InputAxes.Count; i++)
         {
             GetAxisSaved(InputAxes[i], i);
         }
-        for (int i = 0; i < InputMaps.Count(); i++)
+        for (int i = 0; i < InputMaps.Count; i++)
         {
             GetMapSaved(InputMaps[i], i);
         }
@@ -241,11 +241,11 @@ public class RInput : MonoBehaviour
     [ContextMenu("Save to Player Prefs")]
     public void SaveToSettings()
     {
-        for (int i = 0; i < InputAxes.Count(); i++)
+        for (int i = 0; i < InputAxes.Count; i++)
         {
             SetAxisSaved(InputAxes[i], i);
         }
-        for (int i = 0; i < InputMaps.Count(); i++)
+        for (int i = 0; i < InputMaps.Count; i++)
         {
             SetMapSaved(InputMaps[i], i);
         }

@@ -19,9 +19,7 @@ public class RInputEventsSystem : StandaloneInputModule
 
     protected override AxisEventData GetAxisEventData(float x, float y, float moveDeadZone)
     {
-        float _x = RInput.GetAxis(horizontalAxis);
-        float _y = RInput.GetAxis(verticalAxis);
-        return base.GetAxisEventData(_x, _y, moveDeadZone);
+        return base.GetAxisEventData(RInput.GetAxis(horizontalAxis), RInput.GetAxis(verticalAxis), moveDeadZone);
     }
 
     public override bool ShouldActivateModule()

@@ -33,9 +33,9 @@ public class Spawner : MonoBehaviour
 
 		// Uses this spawner's position and rotation; AttachToParent makes the copy a sibling of
 		// the spawner.
-		GameObject n = (GameObject)Instantiate(Prefab, transform.position, transform.rotation);
+		GameObject spawned = (GameObject)Instantiate(Prefab, transform.position, transform.rotation);
 		if (AttachToParent)
-			n.transform.parent = transform.parent;
+			spawned.transform.parent = transform.parent;
 
 		if(OnSpawn != null)
 		OnSpawn.Invoke();
